@@ -62,12 +62,15 @@ namespace KNmIcimfBD
         }
         /// <summary>
         /// Stores the two values for later reconnects and opens a new channel; calling it again
-        /// drops the reference to the previous channel without closing it.
+        /// aborts the previous channel, which is often faulted by then, so that its connection is
+        /// released.
         /// </summary>
         public void Set_Appserver(String valueA, String valueB)
         {
             g_valueA = valueA;
             g_valueB = valueB;
+            if (com != null)
+                ((IClientChannel)com).Abort();
             //Se crea el chanel para invocar los metodos 
             com = new ServiceWrapper<IKNmIcimfWCF>(valueA, valueB).Channel;
         }
