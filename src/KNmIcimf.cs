@@ -33,7 +33,7 @@ namespace KNmIcimfBD
         /// without asking the caller again.
         /// </summary>
         object g_data_in, g_data_out;
-        string g_Txterror, g_valueA, g_valueB;
+        string g_Txterror, g_host, g_port;
 
         //CONSTRUCTOR
 
@@ -50,7 +50,7 @@ namespace KNmIcimfBD
         {
             // Must run before the login replay, because ProgramLogin sends on whatever channel com
             // holds.
-            Set_Appserver(g_valueA, g_valueB);
+            Set_Appserver(g_host, g_port);
 
             // A result of 1 from the login is taken as a refusal; any other value, including the 0
             // that ProgramLogin returns on a transport failure, lets the retry go ahead on the new
@@ -61,14 +61,14 @@ namespace KNmIcimfBD
             }
         }
         /// <summary>
-        /// Stores the two values for later reconnects and opens a new channel; calling it again
-        /// aborts the previous channel, which is often faulted by then, so that its connection is
-        /// released.
+        /// Stores the host (valueA) and port (valueB) for later reconnects and opens a new channel;
+        /// calling it again aborts the previous channel, which is often faulted by then, so that its
+        /// connection is released.
         /// </summary>
         public void Set_Appserver(String valueA, String valueB)
         {
-            g_valueA = valueA;
-            g_valueB = valueB;
+            g_host = valueA;
+            g_port = valueB;
             if (com != null)
                 ((IClientChannel)com).Abort();
             //Se crea el chanel para invocar los metodos 
