@@ -355,9 +355,8 @@ namespace KNmIcimfBD
 
                 // p_data_in must be an object array; any other value throws InvalidCastException,
                 // which ends up as a COMException.
-                Object[] auxP_data_in = (Object[])p_data_in;
                 Object[] auxp_data_out;
-                int resul = com.ProgramLogin(auxP_data_in, out auxp_data_out, out p_txtError);
+                int resul = com.ProgramLogin((Object[])p_data_in, out auxp_data_out, out p_txtError);
                 p_data_out = auxp_data_out;
 
                 return resul;
@@ -481,9 +480,8 @@ namespace KNmIcimfBD
         {
             try
             {
-                Object[] pArrPrograma_In = (Object[])pArrPrograma;
                 Object[] pData_Out;
-                com.BuscarPathProgramaArreglo(pArrPrograma_In, pStParams, pStTipUsua, pStCodUsua, out pData_Out);
+                com.BuscarPathProgramaArreglo((Object[])pArrPrograma, pStParams, pStTipUsua, pStCodUsua, out pData_Out);
                 pDataOUT = pData_Out;
             }
             catch (FaultException e)
@@ -509,9 +507,7 @@ namespace KNmIcimfBD
         {
             try
             {
-                Object[] pData_In = (Object[])pDataIN;
-                int resul = com.GenerarRMT(pData_In);
-                return resul;
+                return com.GenerarRMT((Object[])pDataIN);
             }
             catch (FaultException e)
             {
@@ -536,8 +532,7 @@ namespace KNmIcimfBD
         {
             try
             {
-                Object[] paDataIN = (Object[])pDataIN;
-                com.AsignaEmpresa(paDataIN);
+                com.AsignaEmpresa((Object[])pDataIN);
             }
             catch (FaultException e)
             {
@@ -560,15 +555,12 @@ namespace KNmIcimfBD
         }
         public int EjecutarSQL(object pDataIN, out object pDataOUT, out string pStError)
         {
-            Object[] pData_In;
             int resul;
             Object[] pData_Out;
 
             try
             {
-                pData_In = (Object[])pDataIN;
-
-                resul = com.EjecutarSQL(pData_In, out pData_Out, out pStError);
+                resul = com.EjecutarSQL((Object[])pDataIN, out pData_Out, out pStError);
                 pDataOUT = pData_Out;
                 return resul;
             }
@@ -582,9 +574,7 @@ namespace KNmIcimfBD
                 // statement that reached the server before the failure may run twice.
                 this.InicializaServer();
 
-                pData_In = (Object[])pDataIN;
-
-                resul = com.EjecutarSQL(pData_In, out pData_Out, out pStError);
+                resul = com.EjecutarSQL((Object[])pDataIN, out pData_Out, out pStError);
                 pDataOUT = pData_Out;
                 return resul;
             }
@@ -592,9 +582,7 @@ namespace KNmIcimfBD
             {
                 this.InicializaServer();
 
-                pData_In = (Object[])pDataIN;
-
-                resul = com.EjecutarSQL(pData_In, out pData_Out, out pStError);
+                resul = com.EjecutarSQL((Object[])pDataIN, out pData_Out, out pStError);
                 pDataOUT = pData_Out;
                 return resul;
             }
