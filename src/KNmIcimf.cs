@@ -14,7 +14,6 @@ namespace KNmIcimfBD
     [ClassInterface(ClassInterfaceType.AutoDual)]
     [Guid("DA984800-959B-4A38-AF05-3FCA3804A242")]
     [ProgId("KNmIcimfBD.KNmIcimf")]
-    // Implement the interface named IKNmIcimf with all exposed interface members
     public class KNmIcimf : IKNmIcimf, Midas.IAppServer, IDisposable
     {
         /// <summary>
@@ -75,7 +74,6 @@ namespace KNmIcimfBD
             com = new ServiceWrapper<IKNmIcimfWCF>(valueA, valueB).Channel;
         }
 
-        // Implement the methods
         public Object AS_ApplyUpdates(String ProviderName, Object Delta, int MaxErrors, out int ErrorCount, ref object OwnerData)
         {
             try
@@ -594,7 +592,7 @@ namespace KNmIcimfBD
         }
 
         /// <summary>
-        /// Empty handler; nothing in the code shown attaches it to the channel.
+        /// Empty handler; nothing attaches it to the channel.
         /// </summary>
         private void OnChannelFaulted(object sender, EventArgs e)
         {
